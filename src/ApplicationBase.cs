@@ -1,0 +1,190 @@
+using DSInterProcessCommunicator;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading;
+
+namespace ApplicationServices
+{
+    public abstract class ApplicationBase
+    {
+        private static IClient client;
+
+        private static IServer server;
+
+        private static EventHandler<EventArgs> createMainFormNotification;
+
+        private static EventHandler<MessageReceivedEventArgs> instanceMsgReceivedNotification;
+
+        protected static bool IsPrimaryInstance;
+
+        public static event EventHandler<EventArgs> CreateMainFormNotification
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            add
+            {
+                EventHandler<EventArgs> current = ApplicationBase.createMainFormNotification;
+                EventHandler<EventArgs> eventHandler;
+                do
+                {
+                    eventHandler = current;
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Combine(eventHandler, value);
+                    current = Interlocked.CompareExchange<EventHandler<EventArgs>>(ref ApplicationBase.createMainFormNotification, value2, eventHandler);
+                }
+                while (current != eventHandler);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            remove
+            {
+                EventHandler<EventArgs> current = ApplicationBase.createMainFormNotification;
+                EventHandler<EventArgs> eventHandler;
+                do
+                {
+                    eventHandler = current;
+                    EventHandler<EventArgs> value2 = (EventHandler<EventArgs>)Delegate.Remove(eventHandler, value);
+                    current = Interlocked.CompareExchange<EventHandler<EventArgs>>(ref ApplicationBase.createMainFormNotification, value2, eventHandler);
+                }
+                while (current != eventHandler);
+            }
+        }
+
+        public static event EventHandler<MessageReceivedEventArgs> InstanceMsgReceivedNotification
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            add
+            {
+                EventHandler<MessageReceivedEventArgs> current = ApplicationBase.instanceMsgReceivedNotification;
+                EventHandler<MessageReceivedEventArgs> eventHandler;
+                do
+                {
+                    eventHandler = current;
+                    EventHandler<MessageReceivedEventArgs> value2 = (EventHandler<MessageReceivedEventArgs>)Delegate.Combine(eventHandler, value);
+                    current = Interlocked.CompareExchange<EventHandler<MessageReceivedEventArgs>>(ref ApplicationBase.instanceMsgReceivedNotification, value2, eventHandler);
+                }
+                while (current != eventHandler);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            remove
+            {
+                EventHandler<MessageReceivedEventArgs> current = ApplicationBase.instanceMsgReceivedNotification;
+                EventHandler<MessageReceivedEventArgs> eventHandler;
+                do
+                {
+                    eventHandler = current;
+                    EventHandler<MessageReceivedEventArgs> value2 = (EventHandler<MessageReceivedEventArgs>)Delegate.Remove(eventHandler, value);
+                    current = Interlocked.CompareExchange<EventHandler<MessageReceivedEventArgs>>(ref ApplicationBase.instanceMsgReceivedNotification, value2, eventHandler);
+                }
+                while (current != eventHandler);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected static void Run(ApplicationInstance applicationInstance)
+        {
+            string serverName = ApplicationBase.CreatePipeServerName(applicationInstance);
+            using (Mutex mutex = new Mutex(true, applicationInstance.MutexName))
+            {
+                bool flag = mutex.WaitOne(TimeSpan.Zero, true);
+                if (flag)
+                {
+                    ApplicationBase.IsPrimaryInstance = true;
+                    ApplicationBase.CreateServer(serverName);
+                    ApplicationBase.createMainFormNotification(null, EventArgs.Empty);
+                }
+                else
+                {
+                    ApplicationBase.CreateClient(serverName);
+                    if (applicationInstance.InvokePrimaryInstance)
+                    {
+                        ApplicationBase.SendMessage(applicationInstance.Message);
+                    }
+                    else
+                    {
+                        ApplicationBase.IsPrimaryInstance = false;
+                        ApplicationBase.createMainFormNotification(null, EventArgs.Empty);
+                    }
+                }
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string CreatePipeServerName(ApplicationInstance o)
+        {
+            string result;
+            if (o.IsBackgroundInstance)
+            {
+                result = string.Format(CultureInfo.InvariantCulture, StringTable.GetString(0), new object[]
+                {
+                    o.ApplicationShortName,
+                    o.ApplicationMajorVersionNumber
+                });
+            }
+            else
+            {
+                result = string.Format(CultureInfo.InvariantCulture, StringTable.GetString(58), new object[]
+                {
+                    o.ApplicationShortName,
+                    o.ApplicationMajorVersionNumber
+                });
+            }
+            return result;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void CreateServer(string serverName)
+        {
+            bool flag = ApplicationBase.server != null;
+            if (!flag)
+            {
+                ApplicationBase.server = Factory.Instance.CreateServer(serverName);
+                ApplicationBase.server.ClientMessageReceived += new EventHandler<MessageReceivedEventArgs>(ApplicationBase.OnClientMessageReceived);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OnClientMessageReceived(object sender, MessageReceivedEventArgs e)
+        {
+            ApplicationBase.OnInstanceMessageReceivedNotification(new MessageReceivedEventArgs(e.Message));
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void OnInstanceMessageReceivedNotification(MessageReceivedEventArgs e)
+        {
+            EventHandler<MessageReceivedEventArgs> eventHandler = ApplicationBase.instanceMsgReceivedNotification;
+            bool flag = eventHandler == null;
+            if (!flag)
+            {
+                eventHandler(null, e);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void CreateClient(string serverName)
+        {
+            bool flag = ApplicationBase.client != null;
+            if (!flag)
+            {
+                ApplicationBase.client = Factory.Instance.CreateClient(serverName);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void SendMessage(object message)
+        {
+            bool flag = ApplicationBase.client == null;
+            if (!flag)
+            {
+                ApplicationBase.client.SendMessageToServer(message);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected ApplicationBase()
+        {
+        }
+    }
+}
