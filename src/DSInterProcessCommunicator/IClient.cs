@@ -1,0 +1,7 @@
+namespace DSInterProcessCommunicator
+{
+    public interface IClient
+    {
+        void SendMessageToServer(object message);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace DSInterProcessCommunicator
+{
+    public interface IServer
+    {
+        event EventHandler<MessageReceivedEventArgs> ClientMessageReceived;
+    }
+}
