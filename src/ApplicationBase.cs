@@ -88,8 +88,7 @@ namespace ApplicationServices
             string serverName = ApplicationBase.CreatePipeServerName(applicationInstance);
             using (Mutex mutex = new Mutex(true, applicationInstance.MutexName))
             {
-                bool flag = mutex.WaitOne(TimeSpan.Zero, true);
-                if (flag)
+                if (mutex.WaitOne(TimeSpan.Zero, true))
                 {
                     ApplicationBase.IsPrimaryInstance = true;
                     ApplicationBase.CreateServer(serverName);
@@ -137,8 +136,7 @@ namespace ApplicationServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CreateServer(string serverName)
         {
-            bool flag = ApplicationBase.server != null;
-            if (!flag)
+            if (ApplicationBase.server == null)
             {
                 ApplicationBase.server = Factory.Instance.CreateServer(serverName);
                 ApplicationBase.server.ClientMessageReceived += new EventHandler<MessageReceivedEventArgs>(ApplicationBase.OnClientMessageReceived);
@@ -155,8 +153,7 @@ namespace ApplicationServices
         private static void OnInstanceMessageReceivedNotification(MessageReceivedEventArgs e)
         {
             EventHandler<MessageReceivedEventArgs> eventHandler = ApplicationBase.instanceMsgReceivedNotification;
-            bool flag = eventHandler == null;
-            if (!flag)
+            if (eventHandler != null)
             {
                 eventHandler(null, e);
             }
@@ -165,8 +162,7 @@ namespace ApplicationServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void CreateClient(string serverName)
         {
-            bool flag = ApplicationBase.client != null;
-            if (!flag)
+            if (ApplicationBase.client == null)
             {
                 ApplicationBase.client = Factory.Instance.CreateClient(serverName);
             }
@@ -175,8 +171,7 @@ namespace ApplicationServices
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void SendMessage(object message)
         {
-            bool flag = ApplicationBase.client == null;
-            if (!flag)
+            if (ApplicationBase.client != null)
             {
                 ApplicationBase.client.SendMessageToServer(message);
             }
