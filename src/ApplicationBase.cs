@@ -1,9 +1,7 @@
 using DSInterProcessCommunicator;
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.Runtime.CompilerServices;
-using System.Text;
 using System.Threading;
 
 namespace ApplicationServices
