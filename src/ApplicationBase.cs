@@ -109,23 +109,23 @@ namespace ApplicationServices
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string CreatePipeServerName(ApplicationInstance o)
+        private static string CreatePipeServerName(ApplicationInstance applicationInstance)
         {
             string result;
-            if (o.IsBackgroundInstance)
+            if (applicationInstance.IsBackgroundInstance)
             {
                 result = string.Format(CultureInfo.InvariantCulture, StringTable.GetString(0), new object[]
                 {
-                    o.ApplicationShortName,
-                    o.ApplicationMajorVersionNumber
+                    applicationInstance.ApplicationShortName,
+                    applicationInstance.ApplicationMajorVersionNumber
                 });
             }
             else
             {
                 result = string.Format(CultureInfo.InvariantCulture, StringTable.GetString(58), new object[]
                 {
-                    o.ApplicationShortName,
-                    o.ApplicationMajorVersionNumber
+                    applicationInstance.ApplicationShortName,
+                    applicationInstance.ApplicationMajorVersionNumber
                 });
             }
             return result;
